@@ -3,8 +3,6 @@ namespace CRMDocumentation
     using System.Windows.Forms;
     using Excel = Microsoft.Office.Interop.Excel;
     using Office = Microsoft.Office.Core;
-    using Microsoft.Office.Tools.Excel;
-    using Microsoft.VisualStudio.Tools.Applications.Runtime;
 
     public class ConfigHandler : System.Configuration.ConfigurationSection
     {
