@@ -3,7 +3,7 @@ using Office = Microsoft.Office.Core;
 
 namespace CRMDocumentation
 {
-    public partial class ThisAddIn
+    public class ThisAddIn
     {
         internal Excel.Application Application;
 
