@@ -193,22 +193,25 @@ namespace Microsoft.Office.Interop.Excel
         // Across merges each row apart.
         public object Merge(object Across)
         {
-            bool across = Across is bool && (bool)Across;
-            for (int row = Row; row <= (across ? LastRow : Row); row++)
+            if (Across is bool && (bool)Across)
             {
-                var area = across ? new Range(sheet, row, Column, row, LastColumn) : this;
-                object value = null;
-                for (int r = area.Row; r <= area.LastRow; r++)
+                for (int row = Row; row <= LastRow; row++)
                 {
-                    for (int c = Column; c <= LastColumn; c++)
-                    {
-                        value = value ?? Cell(r, c).Value2;
-                    }
+                    new Range(sheet, row, Column, row, LastColumn).Merge(false);
                 }
-                area.Value2 = null;
-                Cell(area.Row, Column).Value2 = value;
-                sheet.MergedAreas.Add(area);
+                return true;
             }
+            object value = null;
+            for (int row = Row; row <= LastRow; row++)
+            {
+                for (int column = Column; column <= LastColumn; column++)
+                {
+                    value = value ?? Cell(row, column).Value2;
+                }
+            }
+            Value2 = null;
+            Cell(Row, Column).Value2 = value;
+            sheet.MergedAreas.Add(this);
             return true;
         }
 
