@@ -112,9 +112,9 @@ namespace CRMDocumentation.Tests
             Assert.Equal(3, excel.Worksheets.Count);
         }
 
-        // Excel's host, with AllEntitites off and only Contact in Entities in its config.
+        // Excel's host, with AllEntitites off and Entities naming Campaign, which the export lacks, and Contact.
         [Fact]
-        public void WithoutAllEntititesTheEntitiesSettingNamesTheEntities()
+        public void WithoutAllEntititesTheEntitiesSettingNamesTheEntitiesThatTheExportHolds()
         {
             string host = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
             foreach (string file in Directory.GetFiles(Folder, "*.dll").Concat(new[] { Path.Combine(Folder, "ExcelHost.exe") }))
@@ -123,11 +123,11 @@ namespace CRMDocumentation.Tests
             }
             File.WriteAllText(Path.Combine(host, "ExcelHost.exe.config"),
                               File.ReadAllText(Path.Combine(Folder, "ExcelHost.exe.config"))
-                                  .Replace("<value>True</value>", "<value>False</value>").Replace("<string>Account</string>", ""));
+                                  .Replace("<value>True</value>", "<value>False</value>").Replace("<string>Account</string>", "<string>Campaign</string>"));
             string output = null;
             Press(() =>
             {
-                var start = new ProcessStartInfo("mono", "\"" + Path.Combine(host, "ExcelHost.exe") + "\" \"Load Customizations\" \"Document Picklists\"")
+                var start = new ProcessStartInfo("mono", "\"" + Path.Combine(host, "ExcelHost.exe") + "\" \"Load Customizations\" \"Document Picklists\" \"Document Scripts\"")
                 {
                     UseShellExecute = false,
                     RedirectStandardOutput = true
@@ -139,7 +139,9 @@ namespace CRMDocumentation.Tests
                 }
             }, Export);
             Assert.Contains("Sheet Contact-Picklst", output);
-            Assert.DoesNotContain("Sheet Account-Picklst", output);
+            Assert.Contains("Sheet Contact-Script", output);
+            Assert.DoesNotContain("Sheet Account-", output);
+            Assert.DoesNotContain("Sheet Campaign-", output);
         }
 
         Excel.Range Cell(string sheet, string address)

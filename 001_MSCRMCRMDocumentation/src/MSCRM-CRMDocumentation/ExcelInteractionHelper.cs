@@ -793,6 +793,11 @@ namespace CRMDocumentation
                                 xdCustomizations.SelectSingleNode(
                                     "ImportExportXml/Entities/Entity[Name='" + stEntityName + "']");
 
+                            if (xnEntity == null)
+                            {
+                                continue;
+                            }
+
                             CreateSheet(Globals.ThisAddIn.Application, strSheetName);
 
                             var edrBoxTop = thisApp.ActiveCell;
