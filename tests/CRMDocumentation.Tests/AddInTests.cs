@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -19,6 +20,7 @@ namespace CRMDocumentation.Tests
     {
         static readonly string Folder = AppDomain.CurrentDomain.BaseDirectory;
         static readonly string Export = Path.Combine(Folder, "customizations.xml");
+        static readonly HashSet<string> Dialogs = new HashSet<string>();
         readonly Excel.Application excel = new Excel.Application();
         readonly Ribbon ribbon;
 
@@ -170,7 +172,11 @@ namespace CRMDocumentation.Tests
             {
                 if (file != null)
                 {
-                    Xdotool("search --sync --onlyvisible --name ^Open$");
+                    // A new Open window: one that ShowDialog closed stays on the display until its process next calls X.
+                    while (Xdotool("search --sync --onlyvisible --name ^Open$").Split('\n').Count(Dialogs.Add) == 0)
+                    {
+                        Thread.Sleep(100);
+                    }
                     Thread.Sleep(500);
                     Xdotool("type --delay 10 \"" + file + "\"");
                     Xdotool("key Return");
