@@ -383,7 +383,7 @@ namespace CRMDocumentation
                                             Excel.Range rBoxTop =
                                                 thisApp.ActiveCell;
 
-                                            if (stAttributePhysicalName.ToString() == "")
+                                            if (stAttributePhysicalName == "")
                                             {
                                                 stAttributePhysicalName = "-";
 
@@ -519,8 +519,8 @@ namespace CRMDocumentation
                             CreateSheet(Globals.ThisAddIn.Application, strSheetName);
 
                             Excel.Range rStart = (Excel.Range)thisApp.Cells[
-                                (Int32)thisApp.ActiveCell.Row,
-                                (Int32)thisApp.ActiveCell.Column + 1];
+                                thisApp.ActiveCell.Row,
+                                thisApp.ActiveCell.Column + 1];
                             rStart.Activate();
 
                             //Grab each form for this entity
@@ -706,9 +706,7 @@ namespace CRMDocumentation
                                                                 //Insert Values
                                                                 Excel.Range rValue =
                                                                     (Excel.Range)thisApp.Cells[
-                                                                        (Int32)
                                                                         thisApp.ActiveCell.Row,
-                                                                        (Int32)
                                                                         thisApp.ActiveCell.Column - 1];
 
                                                                 rValue.Value2 = stOptionValue;
@@ -744,8 +742,8 @@ namespace CRMDocumentation
                                                             Excel.Range rMerge2 = thisApp.get_Range(rRightBottom, rMergeRight);
                                                             rMerge2.Merge(true);
 
-                                                            rBoxTop = (Excel.Range)thisApp.Cells[(Int32)1,
-                                                                (Int32)thisApp.ActiveCell.Column + 3];
+                                                            rBoxTop = (Excel.Range)thisApp.Cells[1,
+                                                                thisApp.ActiveCell.Column + 3];
                                                             rBoxTop.Activate();
 
 
@@ -1076,13 +1074,8 @@ namespace CRMDocumentation
             bool blSheetExists = false;
             try
             {
-                Excel.Worksheet wsWorkSheet;
-                foreach (Excel.Worksheet ws in thisApp.Worksheets)
+                foreach (Excel.Worksheet wsWorkSheet in thisApp.Worksheets)
                 {
-                    wsWorkSheet =
-                        (Excel.Worksheet)
-                        ws;
-
                     if (wsWorkSheet.Name == strName)
                     {
                         blSheetExists = true;
@@ -1106,13 +1099,8 @@ namespace CRMDocumentation
 
                 //Check if there is already a worksheet named this, and if so activate it
                 Excel.Worksheet wsSheetExists = null;
-                Excel.Worksheet wsWorkSheet;
-                foreach (Excel.Worksheet ws in thisApp.Worksheets)
+                foreach (Excel.Worksheet wsWorkSheet in thisApp.Worksheets)
                 {
-                    wsWorkSheet =
-                        (Excel.Worksheet)
-                        ws;
-
                     if (wsWorkSheet.Name == strName)
                     {
                         wsSheetExists = wsWorkSheet;
